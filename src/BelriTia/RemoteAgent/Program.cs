@@ -347,7 +347,7 @@ namespace BelriTia.RemoteAgent
         {
             using (Package zip = Package.Open(zipPath, FileMode.OpenOrCreate))
             {
-                Uri partUriDocument = PackUriHelper.CreatePartUri(new Uri(".\\" + Path.GetFileName(fileToAdd), UriKind.Relative));
+                Uri partUriDocument = PackUriHelper.CreatePartUri(new Uri(Path.GetFileName(fileToAdd), UriKind.Relative));
                 if (zip.PartExists(partUriDocument))
                     zip.DeletePart(partUriDocument);
 
@@ -371,7 +371,7 @@ namespace BelriTia.RemoteAgent
         /// </summary>
         private static Stream GetFileFromZip(Package zip, string file)
         {
-            Uri partUriDocument = PackUriHelper.CreatePartUri(new Uri(".\\" + Path.GetFileName(file), UriKind.Relative));
+            Uri partUriDocument = PackUriHelper.CreatePartUri(new Uri(Path.GetFileName(file), UriKind.Relative));
             return zip.PartExists(partUriDocument) ? zip.GetPart(partUriDocument).GetStream() : null;
         }
     }
