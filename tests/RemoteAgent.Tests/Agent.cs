@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Packaging;
 using System.Xml.Linq;
-using BelriTia.RemoteAgent.Commands;
 
 namespace RemoteAgent.Tests
 {
@@ -17,7 +16,7 @@ namespace RemoteAgent.Tests
         {
             Folder = Path.Combine(Path.GetTempPath(), "RemoteAgentTests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
-            var builtFolder = Path.GetDirectoryName(typeof(CommandsList).Assembly.Location);
+            var builtFolder = AppDomain.CurrentDomain.BaseDirectory;
             foreach (var file in new[] { "RemoteAgent.exe", "System.Management.dll" })
             {
                 if (File.Exists(Path.Combine(builtFolder, file)))

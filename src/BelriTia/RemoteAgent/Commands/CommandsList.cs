@@ -14,7 +14,11 @@ namespace BelriTia.RemoteAgent.Commands
         /// </summary>
         private static readonly Dictionary<string, Func<XElement, ICommand>> Commands = new Dictionary<string, Func<XElement, ICommand>>
         {
-            { "Fixation", element => new FixationCommand(element) }
+            { "Fixation", element => new FixationCommand(element) },
+            { "ComputerSystemProduct", element => new ComputerSystemProductCommand() },
+            { "QuickFixEngineering", element => new QuickFixEngineeringCommand() },
+            { "ServerFeatures", element => new ServerFeaturesCommand() },
+            { "InstalledProducts", element => new InstalledProductsCommand() }
         };
 
         /// <summary>

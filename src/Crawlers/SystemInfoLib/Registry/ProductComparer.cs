@@ -26,16 +26,8 @@ namespace BelriTia.RemoteAgent.Dependencies.Crawlers.SystemInfoLib.Registry
         /// <inheritdoc />
         public int GetHashCode(IProduct obj)
         {
-            // The hash uses IdentifyingNumber first and Caption next, so products that match by
-            // fields alone can land in different buckets.
-            if (obj.IdentifyingNumber != null)
-            {
-                return obj.IdentifyingNumber.GetHashCode();
-            }
-            if (obj.Caption != null)
-            {
-                return obj.Caption.GetHashCode();
-            }
+            // Products are equal by IdentifyingNumber or else by Caption, Version and Vendor, so no
+            // field is shared by all equal products: every product hashes alike and Equals decides.
             return 0;
         }
     }
