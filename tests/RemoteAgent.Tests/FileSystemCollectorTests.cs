@@ -40,7 +40,7 @@ namespace RemoteAgent.Tests
 
         [Theory]
         [InlineData("|||r;.|||r", "sub|||", "a.txt b.log other/sx/e.txt sub/deep/d.txt")]
-        [InlineData(".|||", ".||*.log|", "a.txt")]
+        [InlineData(".|||", ".||a*.txt|", "b.log")]
         [InlineData(".||*.log|", ".||*.LOG|", "")]
         [InlineData(".|s*||r", "", "other/sx/e.txt sub/c.txt")]
         public void IncludesAndExcludesSelectFiles(string includes, string excludes, string expectedFiles)

@@ -74,9 +74,9 @@ namespace RemoteAgent.Tests
         public void PackagedListWithZipKeyLeavesOutputZip()
         {
             WriteFixationInput();
-            _agent.WritePackage("list.zip", FixationList("Md5"));
+            _agent.WritePackage("LIST.ZIP", FixationList("Md5"));
 
-            Assert.Equal(0, _agent.Run("list.zip /zip"));
+            Assert.Equal(0, _agent.Run("LIST.ZIP /zip"));
 
             Assert.Equal("900150983CD24FB0D6963F7D28E17F72", (string)_agent.Results.Descendants("File").Single().Attribute("Hash"));
             using (var package = Package.Open(Path.Combine(_agent.Folder, "Output.zip"), FileMode.Open, FileAccess.Read))

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Microsoft.Win32;
 using Xunit;
 
@@ -75,11 +76,12 @@ namespace RemoteAgent.Tests
             var products = _agent.Results.Element("InstalledProducts").Elements("Product")
                 .Where(product => product.Attribute("Caption").Value.EndsWith(_id))
                 .Select(product => string.Join(" ", product.Attributes().Select(attribute => $"{attribute.Name}={attribute.Value}")));
+            // Which of the two equal keys comes out is the registry's order.
             Assert.Equal(new[]
             {
-                $"IdentifyingNumber={_id}a Caption=Demo {_id} Version=1.0 Vendor=Demo Inc SystemComponent=1",
+                $"IdentifyingNumber={_id}[ab] Caption=Demo {_id} Version=1.0 Vendor=Demo Inc SystemComponent=1",
                 $"IdentifyingNumber=tool Caption=Tool {_id} InstallLocation=/opt/tool User=s-{_id}"
-            }, products);
+            }, products.Select(product => Regex.Replace(product, _id + "[ab] ", _id + "[ab] ")));
         }
     }
 }

@@ -124,8 +124,8 @@ namespace BelriTia.RemoteAgent
                 }
                 return GenCode(1, isDevConsole);
             }
-            // The comparison is case-sensitive, so a file ending in ".ZIP" is read as plain XML.
-            bool containerIsZip = Path.GetExtension(commandsListFilePath) == ".zip";
+            // A package is a package whatever the case of its extension.
+            bool containerIsZip = string.Equals(Path.GetExtension(commandsListFilePath), ".zip", StringComparison.OrdinalIgnoreCase);
 
             Logger.Info($"Running command list: \"{Path.GetFullPath(commandsListFilePath)}\"...");
 
@@ -165,9 +165,9 @@ namespace BelriTia.RemoteAgent
 
                 var commandsResults = results.ToXml();
 
-                // Minutes and Seconds are components, so a run of 1 h 2 min 5 sec is logged as "2
-                // min. 5 sec.".
-                Logger.Info($"Done. Elapsed time: {stopwatch.Elapsed.Minutes} min. {stopwatch.Elapsed.Seconds} sec. Saving results...");
+                // The whole minutes elapsed and the seconds left over, so a run of 1 h 2 min 5 sec is
+                // logged as "62 min. 5 sec.".
+                Logger.Info($"Done. Elapsed time: {(int)stopwatch.Elapsed.TotalMinutes} min. {stopwatch.Elapsed.Seconds} sec. Saving results...");
 
                 // Results go under the executable's directory, not the current directory used to
                 // find the command list.

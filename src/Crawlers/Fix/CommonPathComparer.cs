@@ -5,8 +5,8 @@ using System.IO;
 namespace BelriTia.RemoteAgent.Dependencies.Crawlers.Fix
 {
     /// <summary>
-    /// Treats a path as equal to one that starts with it and is at a different depth. The hash is
-    /// always 0, so every lookup goes through Equals.
+    /// Treats a path as equal to one that lies under it. The hash is always 0, so every lookup goes
+    /// through Equals.
     /// </summary>
     internal class CommonPathComparer : IEqualityComparer<string>
     {
@@ -33,9 +33,10 @@ namespace BelriTia.RemoteAgent.Dependencies.Crawlers.Fix
             {
                 return false;
             }
-            // Only y starting with x counts, so the shorter path must come first. The sort in
-            // GetUniquePaths gives that order.
-            return y.StartsWith(x, stringComparison);
+            // Only y under x counts, so the shorter path must come first. The sort in
+            // GetUniquePaths gives that order. The separator keeps "C:\temp2" from counting as under
+            // "C:\temp".
+            return y.StartsWith(x.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, stringComparison);
         }
 
         public int GetHashCode(string obj)

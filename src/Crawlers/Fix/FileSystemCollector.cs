@@ -159,11 +159,11 @@ namespace BelriTia.RemoteAgent.Dependencies.Crawlers.Fix
             try
             {
                 var filePaths = _reader.GetFiles(folderPath.FolderPath, folderPath.FileSearchPattern, ct).ToList();
-                // The filter is tested on the full file path. A pattern written for a bare name,
-                // such as "*.log", still matches because it begins with '*'.
+                // The filter is a file-name mask, as the pattern passed to GetFiles is, so it is
+                // tested on the file name.
                 if (folderPath.HasFileSearchFilter)
                 {
-                    filePaths.RemoveAll(filePath => StringLike(filePath, folderPath.FileSearchFilter));
+                    filePaths.RemoveAll(filePath => StringLike(System.IO.Path.GetFileName(filePath), folderPath.FileSearchFilter));
                 }
                 return filePaths;
             }

@@ -104,7 +104,12 @@ namespace BelriTia.RemoteAgent.Dependencies.Crawlers.SystemInfoLib
 
                     for (int i = 0; i < str.Length; i++)
                     {
-                        if (!IsLegalXmlChar(str[i]))
+                        // A valid surrogate pair is one character above U+FFFF, which XML allows.
+                        if (i + 1 < str.Length && char.IsSurrogatePair(str[i], str[i + 1]))
+                        {
+                            i++;
+                        }
+                        else if (!IsLegalXmlChar(str[i]))
                         {
                             str.Remove(i, 1);
                             i--;
@@ -127,7 +132,11 @@ namespace BelriTia.RemoteAgent.Dependencies.Crawlers.SystemInfoLib
 
                     for (int i = 0; i < str.Length; i++)
                     {
-                        if (!IsLegalXmlChar(str[i]))
+                        if (i + 1 < str.Length && char.IsSurrogatePair(str[i], str[i + 1]))
+                        {
+                            i++;
+                        }
+                        else if (!IsLegalXmlChar(str[i]))
                         {
                             // Same step back as for attributes.
                             str.Remove(i, 1);
@@ -144,9 +153,9 @@ namespace BelriTia.RemoteAgent.Dependencies.Crawlers.SystemInfoLib
         }
 
         /// <summary>
-        /// Receives single UTF-16 chars, so the range above 0xFFFF never matches here, and
-        /// surrogate code units 0xD800–0xDFFF fall outside every range and are removed. Other
-        /// removed values: 0x0–0x8, 0xB, 0xC, 0xE–0x1F, 0xFFFE, 0xFFFF.
+        /// Receives single UTF-16 chars; the callers pass over valid surrogate pairs, so a
+        /// surrogate code unit 0xD800–0xDFFF that reaches here is a lone one, outside every range,
+        /// and is removed. Other removed values: 0x0–0x8, 0xB, 0xC, 0xE–0x1F, 0xFFFE, 0xFFFF.
         /// </summary>
         private static bool IsLegalXmlChar(int character)
         {
