@@ -54,7 +54,7 @@ namespace RemoteAgent.Tests
             }
         }
 
-        public int Run(string arguments, string wmiRepository = null)
+        public int Run(string arguments, string wmiRepository = null, string culture = null)
         {
             var startInfo = new ProcessStartInfo("mono", "RemoteAgent.exe " + arguments)
             {
@@ -66,6 +66,11 @@ namespace RemoteAgent.Tests
             if (wmiRepository != null)
             {
                 startInfo.EnvironmentVariables["WMI_REPOSITORY"] = wmiRepository;
+            }
+            if (culture != null)
+            {
+                startInfo.EnvironmentVariables["LANG"] = culture;
+                startInfo.EnvironmentVariables["LC_ALL"] = culture;
             }
             using (var process = Process.Start(startInfo))
             {

@@ -96,6 +96,17 @@ namespace RemoteAgent.Tests
             Assert.Contains("Build type: Release", _agent.Output);
         }
 
+        [Fact]
+        public void ListRunsUnderAnotherCulture()
+        {
+            _agent.WriteFile("data/a.txt", "abc");
+            _agent.WriteFile("commands-list.xml", "<CommandsList><Fixation><FileSystem HashType=\"Sha256\"><Include Folder=\"data\" FileMask=\"a.txt\" /></FileSystem></Fixation></CommandsList>");
+
+            Assert.Equal(0, _agent.Run("commands-list.xml", culture: "ru_RU.UTF-8"));
+
+            Assert.Equal("SHA-256", (string)_agent.Results.Element("Fixation").Element("FileSystem").Attribute("HashType"));
+        }
+
         [Theory]
         [InlineData(null, 1, "The specified command list \"commands-list.xml\" does not exist!")]
         [InlineData("<CommandsList><Fixation /><Inventory /></CommandsList>", 3, "Unknown command \"Inventory\".")]

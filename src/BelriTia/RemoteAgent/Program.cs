@@ -46,9 +46,9 @@ namespace BelriTia.RemoteAgent
 
                 using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(assmResourceName))
                 {
-                    // A missing resource throws inside the resolve handler, so the load of that
-                    // dependency fails instead of returning null.
-                    if (stream == null) throw new Exception("Unable to load resource stream for \"" + assmResourceName + "\".");
+                    // An assembly that is not embedded (such as a satellite resources assembly)
+                    // is left to the runtime, which goes on to the neutral resources.
+                    if (stream == null) return null;
 
                     var data = new byte[stream.Length];
                     // ReSharper disable once MustUseReturnValue
