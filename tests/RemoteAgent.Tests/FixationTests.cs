@@ -75,8 +75,13 @@ namespace RemoteAgent.Tests
         {
             WriteFixationInput();
             _agent.WritePackage("LIST.ZIP", FixationList("Md5"));
+            var listPath = Path.Combine(_agent.Folder, "LIST.ZIP");
+            var written = new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            File.SetLastWriteTimeUtc(listPath, written);
 
             Assert.Equal(0, _agent.Run("LIST.ZIP /zip"));
+            // The list is only read, so the package is left as it was.
+            Assert.Equal(written, File.GetLastWriteTimeUtc(listPath));
 
             Assert.Equal("900150983CD24FB0D6963F7D28E17F72", (string)_agent.Results.Descendants("File").Single().Attribute("Hash"));
             using (var package = Package.Open(Path.Combine(_agent.Folder, "Output.zip"), FileMode.Open, FileAccess.Read))

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
+using BelriTia.RemoteAgent.Dependencies.Crawlers.SystemInfoLib.Registry;
 using Microsoft.Win32;
 using Xunit;
 
@@ -82,6 +83,9 @@ namespace RemoteAgent.Tests
                 $"IdentifyingNumber={_id}[ab] Caption=Demo {_id} Version=1.0 Vendor=Demo Inc SystemComponent=1",
                 $"IdentifyingNumber=tool Caption=Tool {_id} InstallLocation=/opt/tool User=s-{_id}"
             }, products.Select(product => Regex.Replace(product, _id + "[ab] ", _id + "[ab] ")));
+            // A DWORD keeps its own type, so a caller may unbox it as uint.
+            var machineKey = new WmiRegKey(null, RegistryHive.LocalMachine, "HKEY_LOCAL_MACHINE", RegistryView.Default);
+            Assert.Equal(1u, (uint)machineKey.OpenSubKey(UninstallKeyName + _id + "a").GetValue("SystemComponent"));
         }
     }
 }

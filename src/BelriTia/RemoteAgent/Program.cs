@@ -137,7 +137,7 @@ namespace BelriTia.RemoteAgent
 
                 // For a zip container the command list is the part named after RaCommandsListFile
                 // inside the package.
-                zipContainer = containerIsZip ? Package.Open(commandsListFilePath, FileMode.Open) : null;
+                zipContainer = containerIsZip ? Package.Open(commandsListFilePath, FileMode.Open, FileAccess.Read) : null;
                 // CloseInput makes closing the reader also close the part stream taken from the
                 // package.
                 xmlReader = zipContainer != null ?

@@ -60,22 +60,24 @@ namespace BelriTia.RemoteAgent.Dependencies.BelriTia.Hashing.Cpverify
 
         private static string RunCpverify(string cpverifyPath, string args, out int exitCode, out string errorOutput)
         {
-            var process = new Process() { StartInfo = { FileName = cpverifyPath, Arguments = args, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = Directory.GetCurrentDirectory() } };
-            process.Start();
+            using (var process = new Process() { StartInfo = { FileName = cpverifyPath, Arguments = args, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = Directory.GetCurrentDirectory() } })
+            {
+                process.Start();
 
-            // Only trailing newline characters are trimmed, so the returned hash has no line
-            // ending.
-            var trimChars = Environment.NewLine.ToCharArray();
-            // Both streams are read to the end before waiting for exit; waiting first could block
-            // if the tool fills a pipe buffer.
-            var output = process.StandardOutput.ReadToEnd()?.TrimEnd(trimChars);
-            errorOutput = process.StandardError.ReadToEnd()?.TrimEnd(trimChars);
+                // Only trailing newline characters are trimmed, so the returned hash has no line
+                // ending.
+                var trimChars = Environment.NewLine.ToCharArray();
+                // Both streams are read to the end before waiting for exit; waiting first could block
+                // if the tool fills a pipe buffer.
+                var output = process.StandardOutput.ReadToEnd()?.TrimEnd(trimChars);
+                errorOutput = process.StandardError.ReadToEnd()?.TrimEnd(trimChars);
 
-            process.WaitForExit();
+                process.WaitForExit();
 
-            exitCode = process.ExitCode;
+                exitCode = process.ExitCode;
 
-            return output;
+                return output;
+            }
         }
     }
 }

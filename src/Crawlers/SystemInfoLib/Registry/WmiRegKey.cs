@@ -107,7 +107,7 @@ namespace BelriTia.RemoteAgent.Dependencies.Crawlers.SystemInfoLib.Registry
                 if (kind == RegistryValueKind.DWord || kind == RegistryValueKind.QWord)
                 {
                     return kind == RegistryValueKind.DWord
-                        ? (uint)outParams["uValue"]
+                        ? (object)(uint)outParams["uValue"]
                         : (ulong)outParams["uValue"];
                 }
                 if (kind == RegistryValueKind.MultiString)
