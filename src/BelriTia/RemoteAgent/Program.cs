@@ -71,7 +71,7 @@ namespace BelriTia.RemoteAgent
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static int Execute(string[] args)
         {
-            var Logger = LogManager.GetCurrentClassLogger();
+            var logger = LogManager.GetCurrentClassLogger();
 
             // Logging is set up before anything else is logged, so earlier messages would not
             // reach the configured targets.
@@ -81,7 +81,7 @@ namespace BelriTia.RemoteAgent
             // unhandled exception.
             AppDomain.CurrentDomain.UnhandledException += (sender, eventArgs) =>
             {
-                Logger.Fatal($"Unhandled exception: {eventArgs.ExceptionObject}");
+                logger.Fatal($"Unhandled exception: {eventArgs.ExceptionObject}");
                 LogManager.Flush();
             };
 
@@ -106,7 +106,7 @@ namespace BelriTia.RemoteAgent
             Console.WriteLine("BelriTia Remote Agent " + assemblyFileVersion);
             Console.WriteLine("--------------------------------------------------\n");
 
-            Logger.Info($"Start {assembly.FullName}, FileVersion={assemblyFileVersion}. " +
+            logger.Info($"Start {assembly.FullName}, FileVersion={assemblyFileVersion}. " +
                              $"Machine: \"{Environment.MachineName}\", OS: \"{Environment.OSVersion}\", OS Bitness: \"{(Environment.Is64BitOperatingSystem ? "64-bit" : "32-bit")}\", " +
                              $"Username: \"{Environment.UserDomainName}\\{Environment.UserName}\", CurrentDirectory: \"{Environment.CurrentDirectory}\".");
 
@@ -117,7 +117,7 @@ namespace BelriTia.RemoteAgent
             if (!File.Exists(commandsListFilePath))
             {
                 var error = $"The specified command list \"{commandsListFilePath}\" does not exist!\n";
-                Logger.Error(error);
+                logger.Error(error);
                 if (isThrowToReport)
                 {
                     throw new Exception(error);
@@ -127,7 +127,7 @@ namespace BelriTia.RemoteAgent
             // A package is a package whatever the case of its extension.
             bool containerIsZip = string.Equals(Path.GetExtension(commandsListFilePath), ".zip", StringComparison.OrdinalIgnoreCase);
 
-            Logger.Info($"Running command list: \"{Path.GetFullPath(commandsListFilePath)}\"...");
+            logger.Info($"Running command list: \"{Path.GetFullPath(commandsListFilePath)}\"...");
 
             System.Xml.XmlReader xmlReader = null;
             Package zipContainer = null;
@@ -167,17 +167,17 @@ namespace BelriTia.RemoteAgent
 
                 // The whole minutes elapsed and the seconds left over, so a run of 1 h 2 min 5 sec is
                 // logged as "62 min. 5 sec.".
-                Logger.Info($"Done. Elapsed time: {(int)stopwatch.Elapsed.TotalMinutes} min. {stopwatch.Elapsed.Seconds} sec. Saving results...");
+                logger.Info($"Done. Elapsed time: {(int)stopwatch.Elapsed.TotalMinutes} min. {stopwatch.Elapsed.Seconds} sec. Saving results...");
 
                 // Results go under the executable's directory, not the current directory used to
                 // find the command list.
                 var resultFile = Path.GetFullPath(Path.Combine(GetWorkingDirectory(), RaOutputDir, RaCommandsResultsFile));
                 commandsResults.SanitizeAndSave(resultFile);
-                Logger.Debug($"Results saved to: \"{resultFile}\"");
+                logger.Debug($"Results saved to: \"{resultFile}\"");
 
                 if (compressResults)
                 {
-                    CompressResults(Logger);
+                    CompressResults(logger);
                 }
 
                 // Exit codes: 0 success or assembly info only, 1 missing command list, 3 any
@@ -186,7 +186,7 @@ namespace BelriTia.RemoteAgent
             }
             catch (Exception exception)
             {
-                Logger.Fatal(exception, $"Agent Fatal Exception.");
+                logger.Fatal(exception, $"Agent Fatal Exception.");
 
                 Console.WriteLine($"\n{exception.Message}\n");
 
@@ -234,7 +234,7 @@ namespace BelriTia.RemoteAgent
 
             // Create targets and add them to the configuration
 
-            const string logFilePath = "${basedir}/Output/results.log";
+            const string logFilePath = "${basedir}/" + RaOutputDir + "/" + RaLogFile;
             var fileTarget = new FileTarget()
             {
                 Encoding = System.Text.Encoding.UTF8,
@@ -275,9 +275,9 @@ namespace BelriTia.RemoteAgent
         /// </summary>
         private static void CompressResults(Logger logger)
         {
-            var outputDir = GetWorkingDirectory();
-            var outDir = Path.Combine(outputDir, RaOutputDir);
-            var outZip = Path.Combine(outputDir, RaCompressedOutputFile);
+            var workingDirectory = GetWorkingDirectory();
+            var outDir = Path.Combine(workingDirectory, RaOutputDir);
+            var outZip = Path.Combine(workingDirectory, RaCompressedOutputFile);
 
             foreach (var filePath in Directory.EnumerateFiles(outDir))
             {
@@ -315,14 +315,14 @@ namespace BelriTia.RemoteAgent
         /// </summary>
         private static string GetBuildInfo(Assembly assembly)
         {
-            bool isDebugBuild = false, isJitOptimized = false;
+            bool hasDebuggableAttribute = false, isJitOptimized = false;
             string buildType = null, outputType = null;
             var debuggableAttributes = assembly.GetCustomAttributes(typeof(DebuggableAttribute), false);
             if (debuggableAttributes.Length > 0)
             {
                 if (debuggableAttributes[0] is DebuggableAttribute debuggableAttribute)
                 {
-                    isDebugBuild = true;
+                    hasDebuggableAttribute = true;
                     isJitOptimized = !debuggableAttribute.IsJITOptimizerDisabled;
                     buildType = debuggableAttribute.IsJITOptimizerDisabled ? "Debug" : "Release";
                     outputType = (debuggableAttribute.DebuggingFlags & DebuggableAttribute.DebuggingModes.Default) != 0 ? "Full" : "Pdb-only";
@@ -336,7 +336,7 @@ namespace BelriTia.RemoteAgent
 
             return $"Build type: {buildType}; Debug output: {outputType}; " +
                    $"Jit Optimized: {(isJitOptimized ? "Yes" : "No")}; " +
-                   $"Debuggable Attribute: {(isDebugBuild ? "Yes" : "No")}";
+                   $"Debuggable Attribute: {(hasDebuggableAttribute ? "Yes" : "No")}";
         }
 
         /// <summary>
