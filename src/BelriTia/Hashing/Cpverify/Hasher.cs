@@ -29,8 +29,8 @@ namespace BelriTia.RemoteAgent.Dependencies.BelriTia.Hashing.Cpverify
             {
                 // BitConverter gives "AB-CD-..."; removing hyphens yields the 64-character hex
                 // form, compared ignoring case.
-                var sha256Opt = BitConverter.ToString(sha256.ComputeHash(File.ReadAllBytes(ExecutableName))).Replace("-", "");
-                if (!string.Equals(ExecutableSha256, sha256Opt, StringComparison.OrdinalIgnoreCase))
+                var actualSha256 = BitConverter.ToString(sha256.ComputeHash(File.ReadAllBytes(ExecutableName))).Replace("-", "");
+                if (!string.Equals(ExecutableSha256, actualSha256, StringComparison.OrdinalIgnoreCase))
                 {
                     throw new Exception($"Executable file \"{ExecutableName}\" hash isn't valid.");
                 }

@@ -21,7 +21,7 @@ namespace BelriTia.RemoteAgent.Dependencies.Crawlers.SystemInfoLib.Registry
         /// These caches belong to this instance only, and child keys from OpenSubKey start with
         /// empty caches.
         /// </summary>
-        private Dictionary<string, string[]> _globalSubKeysCache;
+        private Dictionary<string, string[]> _subKeysCache;
         private Dictionary<string, RegistryValueKind> _valuesCache;
 
         public WmiRegKey(ManagementScope scope, RegistryHive hive, string keyName, RegistryView regView)
@@ -138,16 +138,16 @@ namespace BelriTia.RemoteAgent.Dependencies.Crawlers.SystemInfoLib.Registry
         /// </summary>
         private string[] EnumKeyWithCache(RegistryHive hive, string parentKeyName)
         {
-            if (_globalSubKeysCache == null)
+            if (_subKeysCache == null)
             {
-                _globalSubKeysCache = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
+                _subKeysCache = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
             }
-            if (_globalSubKeysCache.ContainsKey(parentKeyName))
+            if (_subKeysCache.ContainsKey(parentKeyName))
             {
-                return _globalSubKeysCache[parentKeyName];
+                return _subKeysCache[parentKeyName];
             }
             var subkeyNames = EnumKey(hive, GetKeyName(parentKeyName));
-            _globalSubKeysCache.Add(parentKeyName, subkeyNames);
+            _subKeysCache.Add(parentKeyName, subkeyNames);
             return subkeyNames;
         }
 
@@ -237,19 +237,19 @@ namespace BelriTia.RemoteAgent.Dependencies.Crawlers.SystemInfoLib.Registry
 
         private static uint GetHiveIdByHiveName(RegistryHive regHive)
         {
-            // The offset from ClassesRoot gives 0–3 and 5 for the hives StdRegProv handles. Offset
-            // 4 and any other value throws.
-            switch (regHive - RegistryHive.ClassesRoot)
+            // Only the hives StdRegProv handles are matched. PerformanceData and any other value
+            // throws.
+            switch (regHive)
             {
-                case 0:
+                case RegistryHive.ClassesRoot:
                     return 0x80000000;
-                case 1:
+                case RegistryHive.CurrentUser:
                     return 0x80000001;
-                case 2:
+                case RegistryHive.LocalMachine:
                     return 0x80000002;
-                case 3:
+                case RegistryHive.Users:
                     return 0x80000003;
-                case 5:
+                case RegistryHive.CurrentConfig:
                     return 0x80000005;
                 default:
                     throw new ArgumentException(string.Format("Unable to match type \"{0}\".", regHive));
@@ -330,16 +330,16 @@ namespace BelriTia.RemoteAgent.Dependencies.Crawlers.SystemInfoLib.Registry
         private static string NormalizeKeyName(string keyName)
         {
             var builder = new StringBuilder();
-            var slashStillExist = true;
+            var firstSlashPending = true;
             for (var i = 0; i < keyName.Length; i++)
             {
-                if (slashStillExist ||
+                if (firstSlashPending ||
                     (((i != keyName.Length - 1) || (keyName[i] != '\\')) &&
                     ((i == keyName.Length - 1) || ((keyName[i] != '\\') || (keyName[i + 1] != '\\')))))
                 {
-                    if (slashStillExist && (keyName[i] == '\\'))
+                    if (firstSlashPending && (keyName[i] == '\\'))
                     {
-                        slashStillExist = false;
+                        firstSlashPending = false;
                     }
                     builder.Append(keyName[i]);
                 }
