@@ -30,7 +30,6 @@ namespace BelriTia.RemoteAgent.Dependencies.Crawlers.SystemInfoLib
             if (CheckIfProperClass(theObject) == true)
             {
                 embeddedObj = theObject;
-                new ManagementSystemProperties(theObject);
                 // curObj is assigned only after the check passes. If it were set first,
                 // ManagementClassName would return the object's own __CLASS and the check would
                 // always match.

@@ -20,7 +20,7 @@ namespace BelriTia.RemoteAgent.Dependencies.Crawlers.SystemInfoLib
             // Returns null for an empty name, a null element, or an element with neither
             // attributes nor child elements. An element with children but no attributes still goes
             // on to the lookup.
-            if ((string.IsNullOrEmpty(name)) | (xElement == null || (!xElement.HasElements && !xElement.HasAttributes)))
+            if (string.IsNullOrEmpty(name) || xElement == null || (!xElement.HasElements && !xElement.HasAttributes))
             {
                 /// There is no point to attempt to find an attribute if we don't have an element, 
                 /// no element has no attributes to begin with.
@@ -29,7 +29,7 @@ namespace BelriTia.RemoteAgent.Dependencies.Crawlers.SystemInfoLib
 
             // The string converts to an XName, so "{ns}local" selects a namespaced attribute and a
             // plain name matches only an attribute with no namespace.
-            return (xElement.Attribute((XName)name) == null) ? null : xElement.Attribute((XName)name)?.Value;
+            return xElement.Attribute(name)?.Value;
         }
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace BelriTia.RemoteAgent.Dependencies.Crawlers.SystemInfoLib
             // while a leaf keeps its Value as text. Attribute names are kept as they are,
             // including any namespace; only xmlns declarations are removed.
             XName name = xElement.Name.LocalName; // Strip the element's namespace.
-            object content = (xElement.HasElements) ? xElement.Elements().Select(RemoveNamespace) : content = (object)xElement.Value;
+            object content = xElement.HasElements ? xElement.Elements().Select(RemoveNamespace) : (object)xElement.Value;
             XElement returnElement = new XElement(name, content);
                returnElement.ReplaceAttributes(xElement.Attributes().Where(attr => !attr.IsNamespaceDeclaration));
 
