@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using BelriTia.RemoteAgent.Dependencies.Crawlers;
 
 namespace BelriTia.RemoteAgent.Dependencies.Crawlers.Fix
 {

@@ -7,7 +7,6 @@ using System.Threading;
 using NLog;
 using BelriTia.RemoteAgent.Dependencies.Crawlers.Fix.Hashing;
 using BelriTia.RemoteAgent.Dependencies.Crawlers.Fix.Readers;
-using BelriTia.RemoteAgent.Dependencies.Crawlers;
 
 namespace BelriTia.RemoteAgent.Dependencies.Crawlers.Fix
 {
